@@ -66,6 +66,7 @@ namespace PmsBridge
             g_valueA = valueA;
             g_valueB = valueB;
             com = new ServiceWrapper<ServiceReference.IPmsServiceWcf>(valueA, valueB).Channel;
+            ((IClientChannel)com).Faulted += OnChannelFaulted;
         }
 
         void OnChannelFaulted(object sender, EventArgs e)
