@@ -51,8 +51,8 @@ namespace PmsBridge
             // a new channel starts with no login state.
             Set_Appserver(g_valueA, g_valueB);
 
-            // ProgramLogin returns 1 to mean failure, and the service's error text goes to the COM
-            // client. A dropped connection during this login returns 0 and is not reported here.
+            // ProgramLogin returns 1 to mean failure, a dropped connection during this login
+            // included, and the error text goes to the COM client.
             if (this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
                     throw new COMException(g_Txterror);             
         }
@@ -390,17 +390,17 @@ namespace PmsBridge
             }
             catch (CommunicationException ex)
             {
-                // Connection failures do not throw here. They return 0 with the message in
+                // Connection failures do not throw here. They return 1 with the message in
                 // p_txtError and p_data_out set to 0.
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException ex)
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (Exception ex)
             {

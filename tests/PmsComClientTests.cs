@@ -60,6 +60,17 @@ public class PmsComClientTests : IDisposable
     }
 
     [Fact]
+    public void ProgramLogin_returns_1_with_the_reason_when_the_connection_is_lost()
+    {
+        Login();
+        host.Abort();
+        object dataOut;
+        string error;
+        Assert.Equal(1, client.ProgramLogin(new object[] { "ana", "secret" }, out dataOut, out error));
+        Assert.False(string.IsNullOrEmpty(error));
+    }
+
+    [Fact]
     public void A_service_fault_reaches_the_client_as_COMException_with_its_text()
     {
         var ex = Assert.Throws<COMException>(() => client.BuscarFechaServidor());
