@@ -3,7 +3,6 @@
 // one per host. A plain sign-in: any user with a password logs in.
 using System;
 using System.Collections.Generic;
-using System.Data;
 using System.Linq;
 using System.ServiceModel;
 using KactusDiscovery;
@@ -189,7 +188,7 @@ namespace PmsServer
 
         public object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object[] Params, ref object OwnerData)
         {
-            var rows = CommandText != "" ? Query(Db, CommandText, Params) : Query(Db, "select * from " + Quote(ProviderName));
+            var rows = !string.IsNullOrEmpty(CommandText) ? Query(Db, CommandText, Params) : Query(Db, "select * from " + Quote(ProviderName));
             if (Count >= 0)
                 rows = rows.Take(Count).ToArray();
             RecsOut = rows.Length;
