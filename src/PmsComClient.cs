@@ -18,7 +18,7 @@ namespace PmsBridge
     {
         /// <summary>
         /// Replaced on every Set_Appserver call, and so on every reconnect. The channel being
-        /// dropped is not closed at that point.
+        /// dropped is aborted first.
         /// </summary>
         ServiceReference.IPmsServiceWcf com;
 
@@ -65,6 +65,8 @@ namespace PmsBridge
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+                ((IClientChannel)com).Abort();
             com = new ServiceWrapper<ServiceReference.IPmsServiceWcf>(valueA, valueB).Channel;
             ((IClientChannel)com).Faulted += OnChannelFaulted;
         }
@@ -74,8 +76,8 @@ namespace PmsBridge
         }
 
         /// <summary>
-        /// A communication or timeout failure gets one reconnect and one retry. A failure during
-        /// the retry reaches the caller as a raw .NET exception, not a COMException.
+        /// A communication failure gets one reconnect and one retry, and a timeout one reconnect.
+        /// A failure during the retry reaches the caller as a raw .NET exception, not a COMException.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -103,11 +105,10 @@ namespace PmsBridge
             }
             catch (TimeoutException ex)
             {
+                // The server may have applied the delta before the reply timed out, so it is not
+                // sent again: the session is rebuilt and the caller gets the timeout.
                 InicializaServer();
-                //Ejecuta nuevamente, despues de inicializar el server que se cayo
-                Datos = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-
-                return Datos != null ? Datos : DBNull.Value;
+                throw new COMException(ex.GetType().FullName + Message);
             }
             catch (Exception ex)
             {

@@ -1,8 +1,11 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
+using System.Threading;
+using Mono.Data.Sqlite;
 using PmsBridge;
 using PmsServer;
 using Xunit;
@@ -155,6 +158,21 @@ public class PmsComClientTests : IDisposable
         parameters = new object[] { 5L };
         client.AS_Execute("t", "update t set v = ?", ref parameters, ref owner);
         Assert.Equal(2, parameters);
+    }
+
+    [Fact]
+    public void AS_ApplyUpdates_is_not_sent_again_when_the_reply_times_out()
+    {
+        Login();
+        object owner = null, parameters = null;
+        client.AS_Execute("", "create table t (k)", ref parameters, ref owner);
+        var db = ((PmsHost)host).Db;
+        db.Update += (s, e) => Thread.Sleep(2000);
+        ((IContextChannel)typeof(PmsComClient).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(client)).OperationTimeout = TimeSpan.FromSeconds(1);
+        int errors;
+        Assert.Contains("TimeoutException", Assert.Throws<COMException>(() => client.AS_ApplyUpdates("t", new object[] { new object[] { 1L } }, 0, out errors, ref owner)).Message);
+        lock (db)
+            Assert.Equal(1L, new SqliteCommand("select count(*) from t", db).ExecuteScalar());
     }
 
     [Fact]
