@@ -161,7 +161,7 @@ namespace PmsBridge
             {
                 InicializaServer();
                 //Ejecuta nuevamente, despues de inicializar el server que se cayo
-                vObjData = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Aux, ref OwnerData); ;
+                vObjData = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Aux, ref OwnerData);
 
                 Params = "";
                 return vObjData;
@@ -170,7 +170,7 @@ namespace PmsBridge
             {
                 InicializaServer();
                 //Ejecuta nuevamente, despues de inicializar el server que se cayo
-                vObjData = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Aux, ref OwnerData); ;
+                vObjData = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Aux, ref OwnerData);
 
                 Params = "";
                 return vObjData;
