@@ -5,7 +5,6 @@ using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using System.Threading;
-using Mono.Data.Sqlite;
 using PmsBridge;
 using PmsServer;
 using Xunit;
@@ -171,8 +170,7 @@ public class PmsComClientTests : IDisposable
         ((IContextChannel)typeof(PmsComClient).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(client)).OperationTimeout = TimeSpan.FromSeconds(1);
         int errors;
         Assert.Contains("TimeoutException", Assert.Throws<COMException>(() => client.AS_ApplyUpdates("t", new object[] { new object[] { 1L } }, 0, out errors, ref owner)).Message);
-        lock (db)
-            Assert.Equal(1L, new SqliteCommand("select count(*) from t", db).ExecuteScalar());
+        Assert.Equal(new object[] { 1L }, (object[])Sql("select count(*) from t")[0]);
     }
 
     [Fact]
